@@ -22,6 +22,44 @@ namespace RuckingenurTwo
 
     partial class Level
     {
+        public event EventHandler<ShowDatasheetEventArgs> ShowDatasheet;
+        public event EventHandler<DataEventArgs> DataOutput;
+        public event EventHandler LevelWon;
+        public event EventHandler LevelLost;
+
+        protected void OnShowDatasheet(ShowDatasheetEventArgs e)
+        {
+            if (ShowDatasheet != null)
+                ShowDatasheet(this, e);
+        }
+
+        protected void OnDataOutput(DataEventArgs e)
+        {
+            if (DataOutput != null)
+                DataOutput(this, e);
+        }
+
+        protected void OnLevelWon()
+        {
+            if (LevelWon != null)
+                LevelWon(this, EventArgs.Empty);
+        }
+
+        protected void OnLevelLost()
+        {
+            if (LevelLost != null)
+                LevelLost(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Writes the value into the register, unless the register is read-only.
+        /// </summary>
+        protected void WriteRegister(Register register, string value)
+        {
+            if (register.Access != RegAccess.Read)
+                register.Value = value;
+        }
+
         /// <summary>
         /// The base level exposes no test points; subclasses override this with their own map.
         /// </summary>
@@ -39,5 +77,6 @@ namespace RuckingenurTwo
         public virtual void WriteSerial(int point, string data){}
         public virtual void Update(float timeDelta) { }
         public virtual void Draw(Surface texScreen, bool highlightClickRegions) { }
+        public virtual void DrawFinal(Surface texScreen) { }
     }
 }

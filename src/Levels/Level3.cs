@@ -5,6 +5,7 @@ namespace RuckingenurTwo.Levels
 	using System.Drawing;
 	using SdlDotNet.Audio;
 	using SdlDotNet.Graphics;
+	using Font = SdlDotNet.Graphics.Font;
 
 	/// <summary>
 	/// Satellite Tracker Level

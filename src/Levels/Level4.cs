@@ -78,6 +78,7 @@ namespace RuckingenurTwo.Levels
 			this.testPoints[TP_HEARTBEAT] = new Point(422, 436);
 			this.testPoints[TP_DBG_DMC] = new Point(498, 404);
 			this.testPoints[TP_DETONATE] = new Point(510, 288);
+			this.pulseStates[TP_HEARTBEAT] = PinState.Floating;
 			this.pulseStates[TP_DETONATE] = PinState.Floating;
 
 			this.dbgTimer = new List<Register>();
