@@ -37,6 +37,18 @@ namespace RuckingenurTwo
     }
 
     /// <summary>
+    /// The probe tools, selected with F1 to F4.
+    /// </summary>
+    enum Tool
+    {
+        None,
+        Voltmeter,
+        Pulse,
+        Debugger,
+        Serial
+    }
+
+    /// <summary>
     /// Opens the window and plays the levels in order, one at a time.
     /// </summary>
     class Core
@@ -49,6 +61,16 @@ namespace RuckingenurTwo
         int levelNumber;
         bool highlight;
         Surface datasheet;
+
+        Tool tool;
+        PinState pulse = PinState.High;
+        /// <summary>
+        /// The test point the probe is attached to, or -1.
+        /// </summary>
+        int probePoint;
+        int register;
+        string entry;
+        string monitor;
 
         static void Main()
         {
@@ -85,6 +107,7 @@ namespace RuckingenurTwo
             levelNumber = number;
             State = GameState.Game;
             datasheet = null;
+            Detach();
             Level.ShowDatasheet += delegate(object sender, ShowDatasheetEventArgs e)
             {
                 datasheet = (e.Datasheet == "none") ? null : new Surface("images/ds-" + e.Datasheet + ".png");
@@ -100,6 +123,54 @@ namespace RuckingenurTwo
                 if (State == GameState.Game)
                     StartLevel(levelNumber);
             };
+            Level.DataOutput += delegate(object sender, DataEventArgs e)
+            {
+                if (tool == Tool.Serial && e.Origin == probePoint)
+                    Monitor(e.Data);
+            };
+        }
+
+        void Detach()
+        {
+            probePoint = -1;
+            register = 0;
+            entry = "";
+            monitor = "";
+        }
+
+        /// <summary>
+        /// Keeps the last 64 characters seen on the serial line.
+        /// </summary>
+        void Monitor(string data)
+        {
+            monitor += data;
+            if (monitor.Length > 64)
+                monitor = monitor.Substring(monitor.Length - 64);
+        }
+
+        /// <summary>
+        /// Attaches the selected tool to a test point within 8 px of the position; false where there is none.
+        /// </summary>
+        bool Probe(Point position)
+        {
+            if (tool == Tool.None)
+                return false;
+
+            foreach (KeyValuePair<int, Point> testPoint in Level.TestPoints)
+            {
+                int dx = testPoint.Value.X - position.X;
+                int dy = testPoint.Value.Y - position.Y;
+                if (dx * dx + dy * dy <= 64)
+                {
+                    if (testPoint.Key != probePoint)
+                        Detach();
+                    probePoint = testPoint.Key;
+                    if (tool == Tool.Pulse)
+                        Level.SetPulse(probePoint, pulse);
+                    return true;
+                }
+            }
+            return false;
         }
 
         public void Tick(object sender, TickEventArgs e)
@@ -144,14 +215,40 @@ namespace RuckingenurTwo
                 case GameState.EndMission: return "Mission complete: click to go on";
                 case GameState.EndGame: return "All four boards are unlocked. Well done!";
             }
-            return "Level " + levelNumber + ". Hold Tab to see what can be clicked.";
+
+            string text = "F1 voltmeter  F2 pulse  F3 debugger  F4 serial  Tab highlight  Esc quit\nLevel " + levelNumber + ", tool: " + tool;
+            if (tool == Tool.Pulse)
+                text += " (" + pulse + ")";
+            if (tool == Tool.None || probePoint == -1)
+                return text;
+
+            text += " on TP" + probePoint + "\n";
+            switch (tool)
+            {
+                case Tool.Voltmeter:
+                    return text + "TP" + probePoint + ": " + Level.ReadVoltage(probePoint).ToString("0.##") + " V";
+                case Tool.Debugger:
+                    List<Register> registers = Level.ReadDebug(probePoint);
+                    if (registers == null)
+                        return text + "no debug interface";
+                    for (int i = 0; i < registers.Count; i++)
+                    {
+                        Register r = registers[i];
+                        text += (i == register ? "> " : "  ") + i + " " + r.Name.PadRight(8) + r.Access.ToString().PadRight(6)
+                            + (r.Access == RegAccess.Write ? "--------" : r.Value) + "\n";
+                    }
+                    return text + "Entry: " + entry + "_";
+                case Tool.Serial:
+                    return text + "Monitor: " + monitor;
+            }
+            return text;
         }
 
         public void MouseButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (State == GameState.EndMission)
                 StartLevel(levelNumber + 1);
-            else if (State == GameState.Game)
+            else if (State == GameState.Game && !Probe(e.Position))
                 Level.MouseDown(e.Position);
         }
 
@@ -168,6 +265,51 @@ namespace RuckingenurTwo
                 highlight = true;
             else if (State == GameState.EndMission)
                 StartLevel(levelNumber + 1);
+            else if (e.Key >= Key.F1 && e.Key <= Key.F4)
+                SelectTool((Tool)(e.Key - Key.F1 + 1));
+            else if (probePoint != -1 && tool == Tool.Debugger)
+                DebuggerKey(e);
+            else if (probePoint != -1 && tool == Tool.Serial && !char.IsControl(e.Unicode))
+            {
+                // The levels take one character a call.
+                Level.WriteSerial(probePoint, e.Unicode.ToString());
+                Monitor(e.Unicode.ToString());
+            }
+        }
+
+        void SelectTool(Tool chosen)
+        {
+            if (chosen != tool)
+            {
+                tool = chosen;
+                Detach();
+            }
+            else if (tool == Tool.Pulse)
+            {
+                // High, Low, Floating in turn.
+                pulse = (PinState)(((int)pulse + 1) % 3);
+            }
+        }
+
+        void DebuggerKey(KeyboardEventArgs e)
+        {
+            List<Register> registers = Level.ReadDebug(probePoint);
+            if (registers == null)
+                return;
+
+            if (e.Key == Key.UpArrow && register > 0)
+                register--;
+            else if (e.Key == Key.DownArrow && register < registers.Count - 1)
+                register++;
+            else if (e.Key == Key.Backspace && entry.Length > 0)
+                entry = entry.Substring(0, entry.Length - 1);
+            else if (e.Key == Key.Return && entry.Length > 0)
+            {
+                Level.WriteDebug(probePoint, register, entry.PadLeft(8, '0').ToUpper());
+                entry = "";
+            }
+            else if (Uri.IsHexDigit(e.Unicode) && entry.Length < 8)
+                entry += e.Unicode;
         }
 
         public void KeyboardUp(object sender, KeyboardEventArgs e)
