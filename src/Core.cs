@@ -199,10 +199,12 @@ namespace RuckingenurTwo
 
         void DrawText(string text, Point position, Color color)
         {
-            Surface texText = font.Render(text, color, Color.Black, false);
-            texText.Transparent = true;
-            texText.TransparentColor = Color.Black;
-            screen.Blit(texText, position);
+            using (Surface texText = font.Render(text, color, Color.Black, false))
+            {
+                texText.Transparent = true;
+                texText.TransparentColor = Color.Black;
+                screen.Blit(texText, position);
+            }
         }
 
         /// <summary>

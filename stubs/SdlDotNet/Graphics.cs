@@ -9,7 +9,7 @@ using Tao.Sdl;
 
 namespace SdlDotNet.Graphics
 {
-    public class Surface
+    public class Surface : IDisposable
     {
         internal IntPtr Handle;
         bool transparent;
@@ -37,6 +37,14 @@ namespace SdlDotNet.Graphics
         {
             // SDL leaves the screen surface alone here.
             Sdl.SDL_FreeSurface(Handle);
+        }
+
+        /// <summary>Frees the pixels now rather than when the GC comes by.</summary>
+        public void Dispose()
+        {
+            Sdl.SDL_FreeSurface(Handle);
+            Handle = IntPtr.Zero;
+            GC.SuppressFinalize(this);
         }
 
         // SDL_Surface opens with Uint32 flags, SDL_PixelFormat *format and int w, h, at these offsets on
@@ -163,6 +171,7 @@ namespace SdlDotNet.Graphics
                 Surface glyphs = new Surface(antiAlias ? SdlTtf.TTF_RenderText_Blended(handle, text, color)
                     : SdlTtf.TTF_RenderText_Solid(handle, text, color));
                 result.Blit(glyphs);
+                glyphs.Dispose();
             }
             return result;
         }
