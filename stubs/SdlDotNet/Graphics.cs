@@ -2,7 +2,6 @@
 // handing the work to Tao.Sdl (SDL 1.2, SDL_image and SDL_ttf).
 using System;
 using System.Drawing;
-using System.IO;
 using System.Runtime.InteropServices;
 using SdlDotNet.Graphics.Primitives;
 using Tao.Sdl;
@@ -23,7 +22,7 @@ namespace SdlDotNet.Graphics
         }
 
         /// <summary>Loads an image file (PNG and the other SDL_image formats).</summary>
-        public Surface(string file) : this(File.Exists(file) ? SdlImage.IMG_Load(file) : IntPtr.Zero)
+        public Surface(string file) : this(SdlImage.IMG_Load(file))
         {
         }
 
@@ -108,13 +107,11 @@ namespace SdlDotNet.Graphics
         /// <summary>Whether pixels of TransparentColor are left out when this surface is blitted.</summary>
         public bool Transparent
         {
-            get { return transparent; }
             set { transparent = value; SetColorKey(); }
         }
 
         public Color TransparentColor
         {
-            get { return transparentColor; }
             set { transparentColor = value; SetColorKey(); }
         }
 
