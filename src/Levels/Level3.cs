@@ -398,6 +398,7 @@ namespace RuckingenurTwo.Levels
 					texText.Transparent = true;
 					texText.TransparentColor = Color.White;
 					texScreen.Blit(texText, new Point(584, 155 + 19 * i));
+					texText.Dispose();
 					break;
 				}
 				else
@@ -407,6 +408,7 @@ namespace RuckingenurTwo.Levels
 					texText.Transparent = true;
 					texText.TransparentColor = Color.White;
 					texScreen.Blit(texText, new Point(584, 155 + 19 * i));
+					texText.Dispose();
 					decoded = decoded.Substring(16);
 				}
 			}
