@@ -41,7 +41,7 @@ namespace RuckingenurTwo.Levels
 			".QHSZQUDCNQKUIVSMIXUYQGA      ";
 		private string decodeBuffer = "";
 		private float tickTock = 0f;
-		private long msec = 4150000L;
+		private long centiseconds = 4150000L;
 
 		private List<Register> dbgRadio;
 		private List<Register> dbgMicrochip;
@@ -177,16 +177,15 @@ namespace RuckingenurTwo.Levels
 				case TP_DBG_MICROCHIP:
 					return this.dbgMicrochip;
 				case TP_DBG_RADIO:
-					long msec = this.msec;
-					int hour = (int)(msec / (60 * 60 * 100));
-					msec = msec - (hour * 60 * 60 * 100);
-					int min = (int)(msec / (60 * 100));
-					msec = msec - (min * 60 * 100);
-					int sec = (int)(msec / (100));
-					msec = msec - (sec * 100);
-					string time = String.Format("{0:00}", hour) +
-						String.Format("{0:00}", min) + String.Format("{0:00}", sec) + String.Format("{0:00}", msec);
-					this.dbgRadio[1].Value = time;
+					long centiseconds = this.centiseconds;
+					int hour = (int)(centiseconds / (60 * 60 * 100));
+					centiseconds = centiseconds - (hour * 60 * 60 * 100);
+					int min = (int)(centiseconds / (60 * 100));
+					centiseconds = centiseconds - (min * 60 * 100);
+					int sec = (int)(centiseconds / (100));
+					centiseconds = centiseconds - (sec * 100);
+					this.dbgRadio[1].Value = String.Format("{0:00}", hour) +
+						String.Format("{0:00}", min) + String.Format("{0:00}", sec) + String.Format("{0:00}", centiseconds);
 					return this.dbgRadio;
 			}
 			return null;
@@ -201,20 +200,14 @@ namespace RuckingenurTwo.Levels
 			c = c.ToString().ToLower()[0];
 			string charTable = "rahwbmscidxntepfjuqygkvloz.";
 			string key = this.dbgCrypto[0].Value;
-			string s;
-			string s1;
-			string s2;
 			int n1;
 			int n2;
 			int n3;
 			try
 			{
-				s = key.Substring(2, 2);
-				s1 = key.Substring(0, 2);
-				s2 = key.Substring(4, 4);
-				n1 = int.Parse(s);
-				n2 = int.Parse(s1);
-				n3 = int.Parse(s2);
+				n1 = int.Parse(key.Substring(2, 2));
+				n2 = int.Parse(key.Substring(0, 2));
+				n3 = int.Parse(key.Substring(4, 4));
 			}
 			catch (Exception)
 			{
@@ -226,7 +219,7 @@ namespace RuckingenurTwo.Levels
 			{
 				if (charTable[((i + n1 * n2 * n3) % 27)] == c)
 				{
-					char r = (char)(i + (int)'a');
+					char r = (char)(i + 'a');
 					if (r == '{')
 					{
 						return " ";
@@ -239,9 +232,7 @@ namespace RuckingenurTwo.Levels
 
 		private void CheckWin()
 		{
-
-			string won = "NEUTRON BOMB TOMORROW SUSPECTED BASE";
-			if (this.decodeBuffer.Contains(won))
+			if (this.decodeBuffer.Contains("NEUTRON BOMB TOMORROW SUSPECTED BASE"))
 			{
 				this.winCountdown = 0.7f;
 			}
@@ -326,7 +317,7 @@ namespace RuckingenurTwo.Levels
 			this.tickTock += timeDelta;
 			if (this.tickTock > 0.05)
 			{
-				this.msec += (int)(this.tickTock * 100f);
+				this.centiseconds += (int)(this.tickTock * 100f);
 				this.tickTock = 0;
 			}
 
