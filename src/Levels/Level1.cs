@@ -195,16 +195,16 @@ namespace RuckingenurTwo.Levels
                     // Each keypress shifts in '0' plus the digit and drops the oldest two
                     // characters, so the value always stays 8 characters. Starting from
                     // "0F0F0F0F", pressing 1 gives "010F0F0F"; after four presses no 'F' remains.
-                    dbgLock[TP_DBG_LOCK].Value = '0' + data + dbgLock[TP_DBG_LOCK].Value.Substring(0, 6);
+                    dbgLock[1].Value = '0' + data + dbgLock[1].Value.Substring(0, 6);
 
                     // Character 7 only stops being 'F' once four digits have been shifted in, so a
                     // code is checked only after the fourth press.
-                    if (dbgLock[TP_DBG_LOCK].Value[7] != 'F')
+                    if (dbgLock[1].Value[7] != 'F')
                     {
-                        // Index TP_DBG_LOCK is KEYSWAP and index TP_DBG_INTERFACE is KEYCODE, so
-                        // the shifted keys are compared with the stored code. With this shift
-                        // order, pressing 4, 9, 3, 1 yields "01030904".
-                        if (dbgLock[TP_DBG_LOCK].Value == dbgLock[TP_DBG_INTERFACE].Value)
+                        // Register 1 is KEYSWAP and register 0 is KEYCODE, so the shifted keys
+                        // are compared with the stored code. With this shift order, pressing
+                        // 4, 9, 3, 1 yields "01030904".
+                        if (dbgLock[1].Value == dbgLock[0].Value)
                         {
                             locked = false;
                             sndUnlock.Play();
@@ -223,7 +223,7 @@ namespace RuckingenurTwo.Levels
 
                         // Reset the shift register after every four-digit attempt, success or
                         // failure, so the next attempt starts empty.
-                        dbgLock[TP_DBG_LOCK].Value = "0F0F0F0F";
+                        dbgLock[1].Value = "0F0F0F0F";
                     }                   
                 }
             }
