@@ -245,8 +245,7 @@ namespace RuckingenurTwo.Levels
 					{
 						if (data == "00000000")
 						{
-							Random rnd = new Random();
-							int choice = rnd.Next(0, 8);
+							int choice = new Random().Next(0, 8);
 							this.challenge = this.challengeKeys[choice];
 							this.response = this.responseKeys[choice];
 							this.dbgDMC[0].Value = this.challenge;
